@@ -1327,14 +1327,14 @@ public partial class ExcelNativeDoc : ANativeDoc
 							}		
 							else
 							{
-								// Horizontal breaks are read by their Left position here, while
-								// the rest of the code uses Top for them.
-								oppYCoord=((double)(pageBreaksRows[row+1].Location.Left));
+								// The page's printed area ends at the next break; the edge is
+								// given from the page's bottom, like every other coordinate.
+								oppYCoord=((double)(pageBreaksRows[row+1].Location.Top));
 								if(row!=0)
 								{
-									oppYCoord-=((double)(pageBreaksRows[row].Location.Left));
+									oppYCoord-=((double)(pageBreaksRows[row].Location.Top));
 								}
-								oppYCoord=oppYCoord*scalingFactor+m_TopMargin;
+								oppYCoord=oHeight-(oppYCoord*scalingFactor+m_TopMargin);
 							}
 							if(currLink.Address==null)
 							{
@@ -1350,10 +1350,10 @@ public partial class ExcelNativeDoc : ANativeDoc
 										{
 											continue;
 										}
-										// Assumes a single "Sheet!Range" split. A quoted sheet
-										// name keeps its quotes and will not match.
+										// Assumes a single "Sheet!Range" split. The quotes Excel
+										// puts round a sheet name holding a space are taken off.
 										string[] tokens=currLink.SubAddress.Split(new char[]{'!'}, StringSplitOptions.RemoveEmptyEntries);
-										string sName=tokens[0];
+										string sName=tokens[0].Trim('\'');
 										string name=tokens[1];
 										Excel.Worksheet s;
 										int totalOff=0;

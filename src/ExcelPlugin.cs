@@ -59,6 +59,7 @@ public class ExcelPlugin : APlugin
         pdfFileName = null;
 
         m_xw = null;
+        m_oGlobalConversionSettings = new ExcelConversionSettings();
     }
 
 
@@ -592,6 +593,22 @@ public class ExcelPlugin : APlugin
     public override bool InitializeNoApp()
     {
         return false;
+    }
+
+    /**********************************************************************************************************
+     ** Initialize
+     ** Called by Pushbutton PDF to connect the plugin to Excel; keeps the application and routes Excel's
+     ** workbook events to the plugin.
+     **********************************************************************************************************/
+    public override bool Initialize(object pNativeApp)
+    {
+        m_oExcelApp = (Excel.Application)pNativeApp;
+        Excel.AppEvents_Event events = m_oExcelApp;
+        events.WorkbookBeforeClose += OnBeforeClose;
+        events.WorkbookOpen += HandleDocOpen;
+        events.NewWorkbook += HandleDocNew;
+        events.WorkbookBeforeSave += HandleDocSave;
+        return base.Initialize(pNativeApp);
     }
 
     /**********************************************************************************************************
