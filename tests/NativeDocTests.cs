@@ -168,7 +168,7 @@ namespace BbExcelPlus.Tests
         {
             using (Host host = new Host())
             {
-                string a4 = "<PageSetup><Layout x:Orientation=\"Landscape\"/></PageSetup><Print><PaperSizeIndex>9</PaperSizeIndex>"
+                string a4 = "<PageSetup><Layout x:Orientation=\"Landscape\"/></PageSetup><Print><PaperSizeIndex>9</PaperSizeIndex><Scale>50</Scale>"
                     + "<CommentsLayout>SheetEnd</CommentsLayout></Print>";
                 string noted = "<Row><Cell><Data ss:Type=\"String\">x</Data><Comment><Data>Check this</Data></Comment></Cell></Row>";
                 ExcelNativeDoc doc = host.Open("Paper.xml", "", Host.Sheet("Letter", Host.Row("x")), Host.Sheet("A4", noted, a4));
@@ -188,6 +188,10 @@ namespace BbExcelPlus.Tests
                 Assert.Contains("Check this", Page(pubDoc, 2));
                 setup.GetPageSize(doc, out width, out height, out orientation);
                 Assert.Equal(new[] { 842.0, 595.0 }, new[] { width, height });
+                setup.RefreshPageInfo(doc, "A4");
+                Assert.True(setup.GetBool("UseZoom"));
+                Assert.Equal(50, setup.GetInt("Zoom"));
+                Assert.Equal(1, setup.GetInt("PrintComments"));
                 Assert.Equal(Excel.XlPageOrientation.xlLandscape, orientation);
             }
         }

@@ -100,6 +100,35 @@ namespace BbExcelPlus.Tests
         }
 
         [Fact]
+        public void PromptForFileNameAsksWhereToSaveAndCancelStops()
+        {
+            using (Host host = new Host())
+            {
+                host.Open("Report.xml", "", Sheet1);
+                PushbuttonPub.Registered = true;
+                bool converted = true;
+                string log = Host.Answer(DialogResult.Cancel, () => converted = host.Plugin.ConvertToPDF(IntPtr.Zero));
+                Assert.False(converted);
+                Assert.Contains("File name was blank!", log);
+                Assert.Empty(Directory.GetFiles(host.Dir, "*.pdf"));
+            }
+        }
+
+        [Fact]
+        public void NothingToPrintIsReportedAndNoFolderKept()
+        {
+            using (Host host = new Host())
+            {
+                host.Open("Empty.xml", "", "<Worksheet ss:Name=\"Sheet1\"><Table/></Worksheet>");
+                host.Settings.SetString("PromptForFileName", "0");
+                PushbuttonPub.Registered = true;
+                string log = Host.Answer(DialogResult.OK, () => host.Plugin.ConvertToPDF(IntPtr.Zero));
+                Assert.Contains("Excel found nothing to print in this workbook", log);
+                Assert.Equal("", new ExcelConversionSettings().GetString("LastFolder"));
+            }
+        }
+
+        [Fact]
         public void NotRegisteredMakesNoPdf()
         {
             using (Host host = new Host())

@@ -36,7 +36,6 @@ namespace Mirilix.SDK
         internal static string GsPath = "gs";
 
         internal List<string> PageFiles = new List<string>();
-        internal List<int> PageFileCounts = new List<int>();
         internal int PageCount;
         internal List<Bookmark> Bookmarks = new List<Bookmark>();
         internal List<Link> Links = new List<Link>();
@@ -74,7 +73,6 @@ namespace Mirilix.SDK
                 return 1;
             }
             PageFiles.Add(psFile);
-            PageFileCounts.Add(pages);
             PageCount += pages;
             if (jobOpts != null)
                 JobOptions = jobOpts;
