@@ -502,16 +502,18 @@ public partial class ExcelNativeDoc : ANativeDoc
 				{
 					objWb = objBooks.Open(pFileName,noParam,noParam,noParam,noParam,noParam,noParam,noParam,noParam,noParam,noParam,noParam,noParam,noParam,noParam);
 				}
-				// Only the first opened workbook is bound and registered. Later opens return true
-				// without binding the new workbook.
+				// Only the first opened workbook is bound, and registered when Initialize succeeds.
+				// Later opens return true without binding the new workbook.
 				if(!m_jhInited && objWb!=null)
 				{
 					retVal = Initialize(objWb);
-					m_ExcelPlugin.AddNativeDoc(this);
+					if(retVal)
+						m_ExcelPlugin.AddNativeDoc(this);
 				}
+				else
+					retVal = true;
 				ReleaseComObject( objBooks );
 				m_pbOldDocLost = false;
-				retVal = true;
 			}
 			else
 			{
@@ -1431,6 +1433,7 @@ public partial class ExcelNativeDoc : ANativeDoc
 			float sizeInPoints=(float)(double)(hlink.Range.Font.Size);
 			Font font=new Font((string)(hlink.Range.Font.Name),sizeInPoints,fStyle);
 			Size bmpSize=TextRenderer.MeasureText((string)(hlink.Range.Text),font);
+			font.Dispose();
 			clippedEndX=0;
 			double fudgeFactorWidth=0.7;
 			double fudgeFactorHeight=1;

@@ -205,8 +205,8 @@ public class ExcelPlugin : APlugin
             PushbuttonPub.log.Log(null, "PLUGIN STARTING FILE: " + pdfFileName);
 
             FormProgress form = FormProgress.ProgressShow(new WinWrapper(pHwnd), RunPlotWorker, Resources.MsgPlotProgress);
-            // A negative result is a plotting failure and 1 means cancelled. RunPlotWorker also
-            // sets 1 when plotting throws, so such an exception ends here as a cancel.
+            // A negative result is a plotting failure, also when plotting throws, and 1 means
+            // cancelled. RunPlotWorker sets 1 when running the plot itself fails.
             if (form.Result < 0)
             {
                 PushbuttonPub.log.Err(null, "PlotLayoutToPubDoc Failure Code: " + form.Result);
@@ -222,10 +222,11 @@ public class ExcelPlugin : APlugin
             OnSaveAsNotifyStub(m_oPubDoc);
 
             pbSaveAsResultEnu result = m_oPubDoc.SaveAs(IntPtr.Zero, base.ProductCodes, pdfFileName, m_oGlobalConversionSettings.AppName);
+            bRetVal = false;
 
             // A cancelled save shows nothing. Negative codes other than the two named ones are
-            // reported as unknown errors. Any other result counts as success and records the
-            // folder for UseLastFolder "1".
+            // reported as unknown errors. Any other result counts as success, the only one that
+            // returns true, and records the folder for UseLastFolder "1".
             if (result != pbSaveAsResultEnu.pbSaveAsCancelled)
             {
                 if (result == pbSaveAsResultEnu.pbSaveAsReaderNotInstalled)
@@ -375,7 +376,7 @@ public class ExcelPlugin : APlugin
 
             // The flag is true only for WhatToPlot 2; the job options are copied so the plot works
             // on its own set.
-            objDoc.PlotSheets(m_oPubDoc, ary_PlotLayoutNamesAry, m_oJobOpts.Copy(), false, defined_sheets == 2, m_xw, pdfFileName, m_pc);
+            AddToPubDocResultEnu plotResult = objDoc.PlotSheets(m_oPubDoc, ary_PlotLayoutNamesAry, m_oJobOpts.Copy(), false, defined_sheets == 2, m_xw, pdfFileName, m_pc);
 
             //Restore sheets that were previously selected
             try
@@ -387,14 +388,15 @@ public class ExcelPlugin : APlugin
                 ExcelNativeDoc.ActivateSheet(lastActiveSheet);
             }
             catch (Exception) { }
-            // Set only after plotting returns; when plotting throws, the catch leaves the value
-            // from any earlier run in place.
-            iProcessResult = 0;
+            // Set only after plotting returns: Success, or Abort when the user cancelled; when
+            // plotting throws, the catch sets the failure.
+            iProcessResult = (int)plotResult;
 
         }
         catch (Exception e)
         {
             PushbuttonPub.log.Err("BbExcelPdf.ExcelPlugin.PlotSheets()", null, e);
+            iProcessResult = (int)AddToPubDocResultEnu.ErrorAddingToPub;
         }
     }
 

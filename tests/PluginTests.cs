@@ -122,9 +122,40 @@ namespace BbExcelPlus.Tests
                 host.Open("Empty.xml", "", "<Worksheet ss:Name=\"Sheet1\"><Table/></Worksheet>");
                 host.Settings.SetString("PromptForFileName", "0");
                 PushbuttonPub.Registered = true;
-                string log = Host.Answer(DialogResult.OK, () => host.Plugin.ConvertToPDF(IntPtr.Zero));
+                bool converted = true;
+                string log = Host.Answer(DialogResult.OK, () => converted = host.Plugin.ConvertToPDF(IntPtr.Zero));
+                Assert.False(converted);
                 Assert.Contains("Excel found nothing to print in this workbook", log);
                 Assert.Equal("", new ExcelConversionSettings().GetString("LastFolder"));
+            }
+        }
+
+        [Fact]
+        public void CancelInTheProgressWindowStopsWithoutAPdf()
+        {
+            using (Host host = new Host())
+            using (Timer cancel = new Timer { Interval = 1 })
+            {
+                // Enough sheets that the click lands before plotting ends, at the latest between two.
+                string[] sheets = new string[40];
+                for (int i = 0; i < sheets.Length; i++)
+                    sheets[i] = Host.Sheet("S" + i, Host.Row("x"));
+                host.Open("Report.xml", "", sheets);
+                host.Settings.SetString("PromptForFileName", "0");
+                host.Settings.SetString("WhatToPlot", "1");
+                PushbuttonPub.Registered = true;
+                cancel.Tick += delegate
+                {
+                    foreach (Form form in Application.OpenForms)
+                        if (form is FormProgress)
+                            form.CancelButton.PerformClick();
+                };
+                cancel.Start();
+                bool converted = true;
+                string log = Host.Answer(DialogResult.OK, () => converted = host.Plugin.ConvertToPDF(IntPtr.Zero));
+                Assert.False(converted);
+                Assert.Contains("User Cancelled", log);
+                Assert.Empty(Directory.GetFiles(host.Dir, "*.pdf"));
             }
         }
 
