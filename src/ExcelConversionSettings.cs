@@ -27,19 +27,19 @@ public class ExcelConversionSettings : AConversionSettings
     {
       base.Initialize("Excel.plugin");
       // CreateSubKey opens the key or creates it if absent. registryKey must be assigned before
-      // the RegistryValue calls, because both overloads read this field.
+      // the ReadRegistryValue calls, because the registry methods read this field.
       registryKey = Registry.CurrentUser.CreateSubKey("Software\\Mirilix Software\\Pushbutton PDF\\Office\\Excel");
       if (registryKey != null)
       {
-        RegistryValue("TransferHyperlinks", "1");
-        RegistryValue("TransferHyperlinkBookmarks", "0");
-        RegistryValue("TransferFileProperties", "1");
-        RegistryValue("TransferBookmarks", "1");
-        RegistryValue("EnableBookmarks", "1");
-        RegistryValue("WhatToPlot", "0");
-        RegistryValue("UseLastFolder", "1");
-        RegistryValue("LastFolder", "");
-        RegistryValue("ProjectsFolder", DEFAULT_PROJECTS_FOLDER);
+        ReadRegistryValue("TransferHyperlinks", "1");
+        ReadRegistryValue("TransferHyperlinkBookmarks", "0");
+        ReadRegistryValue("TransferFileProperties", "1");
+        ReadRegistryValue("TransferBookmarks", "1");
+        ReadRegistryValue("EnableBookmarks", "1");
+        ReadRegistryValue("WhatToPlot", "0");
+        ReadRegistryValue("UseLastFolder", "1");
+        ReadRegistryValue("LastFolder", "");
+        ReadRegistryValue("ProjectsFolder", DEFAULT_PROJECTS_FOLDER);
         registryKey.Close();
       }
       // The second key path is read from settings, so base.Initialize must run before this line.
@@ -47,12 +47,12 @@ public class ExcelConversionSettings : AConversionSettings
       registryKey = Registry.CurrentUser.CreateSubKey(regPath);
       if (registryKey != null)
       {
-        RegistryValue("OpenInViewer", "1");
-        RegistryValue("LineQuality", "0");
-        RegistryValue("PromptForFileName", "1");
-        RegistryValue("DeleteTargetPs", "1");
-        RegistryValue("DefaultFileType", ".pdf");
-        RegistryValue("ColorDepth", "4");
+        ReadRegistryValue("OpenInViewer", "1");
+        ReadRegistryValue("LineQuality", "0");
+        ReadRegistryValue("PromptForFileName", "1");
+        ReadRegistryValue("DeleteTargetPs", "1");
+        ReadRegistryValue("DefaultFileType", ".pdf");
+        ReadRegistryValue("ColorDepth", "4");
         registryKey.Close();
       }
       // Job options are copied into settings here. Update copies them back by the same key names,
@@ -102,27 +102,27 @@ public class ExcelConversionSettings : AConversionSettings
       registryKey = Registry.CurrentUser.CreateSubKey("Software\\Mirilix Software\\Pushbutton PDF\\Office\\Excel");
       if (registryKey != null)
       {
-        RegistryValue("TransferHyperlinks");
-        RegistryValue("TransferHyperlinkBookmarks");
-        RegistryValue("TransferFileProperties");
-        RegistryValue("TransferBookmarks");
-        RegistryValue("WhatToPlot");
-        RegistryValue("EnableBookmarks");
-        RegistryValue("UseLastFolder");
-        RegistryValue("LastFolder");
-        RegistryValue("ProjectsFolder");
+        WriteRegistryValue("TransferHyperlinks");
+        WriteRegistryValue("TransferHyperlinkBookmarks");
+        WriteRegistryValue("TransferFileProperties");
+        WriteRegistryValue("TransferBookmarks");
+        WriteRegistryValue("WhatToPlot");
+        WriteRegistryValue("EnableBookmarks");
+        WriteRegistryValue("UseLastFolder");
+        WriteRegistryValue("LastFolder");
+        WriteRegistryValue("ProjectsFolder");
         registryKey.Close();
       }
       var regPath = GetString("BrewRegPath");
       registryKey = Registry.CurrentUser.CreateSubKey(regPath);
       if (registryKey != null)
       {
-        RegistryValue("OpenInViewer");
-        RegistryValue("LineQuality");
-        RegistryValue("PromptForFileName");
-        RegistryValue("DeleteTargetPs");
-        RegistryValue("DefaultFileType");
-        RegistryValue("ColorDepth");
+        WriteRegistryValue("OpenInViewer");
+        WriteRegistryValue("LineQuality");
+        WriteRegistryValue("PromptForFileName");
+        WriteRegistryValue("DeleteTargetPs");
+        WriteRegistryValue("DefaultFileType");
+        WriteRegistryValue("ColorDepth");
         registryKey.Close();
       }
       m_oJobOpts.ImageCompression = (GetInt("ImageCompType"));
@@ -151,7 +151,7 @@ public class ExcelConversionSettings : AConversionSettings
     }
     return 0;
   }
-  private void RegistryValue(string name, object defaultValue)
+  private void ReadRegistryValue(string name, object defaultValue)
   {
     string value = null;
     try
@@ -167,7 +167,7 @@ public class ExcelConversionSettings : AConversionSettings
     // A null value leaves the existing setting as it is.
     if (value != null) {  Set(name, value); }
   }
-  private void RegistryValue(string name)
+  private void WriteRegistryValue(string name)
   {
     var value = GetString(name);
     if (value != null)
