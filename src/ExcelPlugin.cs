@@ -140,15 +140,15 @@ public class ExcelPlugin : APlugin
                 switch (pbOptionUseLastFolder)
                 {
                     case "1":	//use last folder
-                        string excel_dir2 = m_oGlobalConversionSettings.GetString("LastFolder");
-                        if (excel_dir2.Length > 0)
-                            parDefault = excel_dir2 + "\\" + pdf_file_name + ".pdf";
+                        string lastFolder = m_oGlobalConversionSettings.GetString("LastFolder");
+                        if (lastFolder.Length > 0)
+                            parDefault = lastFolder + "\\" + pdf_file_name + ".pdf";
 
                         break;
                     case "2":	//use Projects folder
-                        string excel_dir3 = m_oGlobalConversionSettings.GetString("ProjectsFolder");
-                        if (excel_dir3.Length > 0)
-                            parDefault = excel_dir3 + "\\" + pdf_file_name + ".pdf";
+                        string projectsFolder = m_oGlobalConversionSettings.GetString("ProjectsFolder");
+                        if (projectsFolder.Length > 0)
+                            parDefault = projectsFolder + "\\" + pdf_file_name + ".pdf";
 
                         break;
                 }
@@ -331,10 +331,10 @@ public class ExcelPlugin : APlugin
             Excel.Workbook oActiveWorkbook = objDoc.GetWorkbook();
             // WhatToPlot 1 takes every sheet in the workbook; any other value takes the sheets
             // selected in the active window.
-            int defined_sheets = m_oGlobalConversionSettings.GetInt("WhatToPlot");
+            int whatToPlot = m_oGlobalConversionSettings.GetInt("WhatToPlot");
             Excel.Sheets sht = null;
 
-            if (defined_sheets == 1)
+            if (whatToPlot == 1)
                 sht = oActiveWorkbook.Sheets; //All Sheets
             else
                 sht = m_oExcelApp.ActiveWindow.SelectedSheets; //Only when selecting multiple sheets
@@ -364,19 +364,19 @@ public class ExcelPlugin : APlugin
         {
             ExcelNativeDoc objDoc = (ExcelNativeDoc)GetActiveDoc();
             Excel.Workbook oActiveWorkbook = objDoc.GetWorkbook();
-            int defined_sheets = m_oGlobalConversionSettings.GetInt("WhatToPlot");
+            int whatToPlot = m_oGlobalConversionSettings.GetInt("WhatToPlot");
 
             // Plotting can change which sheet is active and selected, so both are captured first
             // and put back afterwards; a failure while restoring is ignored.
             object lastActiveSheet = oActiveWorkbook.ActiveSheet;
             Excel.Sheets lastSelectedSheet = m_oExcelApp.ActiveWindow.SelectedSheets;
 
-            string[] ary_PlotLayoutNamesAry = GetPlotLayoutList(objDoc);
+            string[] plotLayoutNames = GetPlotLayoutList(objDoc);
 
 
             // The flag is true only for WhatToPlot 2; the job options are copied so the plot works
             // on its own set.
-            AddToPubDocResultEnu plotResult = objDoc.PlotSheets(m_oPubDoc, ary_PlotLayoutNamesAry, m_oJobOpts.Copy(), false, defined_sheets == 2, m_xw, pdfFileName, m_pc);
+            AddToPubDocResultEnu plotResult = objDoc.PlotSheets(m_oPubDoc, plotLayoutNames, m_oJobOpts.Copy(), false, whatToPlot == 2, m_xw, pdfFileName, m_pc);
 
             //Restore sheets that were previously selected
             try
@@ -526,22 +526,22 @@ public class ExcelPlugin : APlugin
 
     private void OnBeforeClose(Excel.Workbook wb, ref bool ret)
     {
-        ExcelNativeDoc dd = null;
+        ExcelNativeDoc closingDoc = null;
         // The wrapper is matched by workbook reference, then removed from the list before it is
         // closed.
-        foreach (ExcelNativeDoc D in m_oNativeDocs)
+        foreach (ExcelNativeDoc doc in m_oNativeDocs)
         {
-            if (D.GetWorkbook() == wb)
+            if (doc.GetWorkbook() == wb)
             {
-                dd = D;
+                closingDoc = doc;
                 break;
             }
         }
-        if (dd != null)
+        if (closingDoc != null)
         {
-            m_oNativeDocs.Remove(dd);
-            dd.CloseDoc(false);
-            dd = null;
+            m_oNativeDocs.Remove(closingDoc);
+            closingDoc.CloseDoc(false);
+            closingDoc = null;
         }
     }
     /**********************************************************************************************************
