@@ -205,14 +205,14 @@ public class ExcelPlugin : APlugin
             PushbuttonPub.log.Log(null, "PLUGIN STARTING FILE: " + pdfFileName);
 
             FormProgress form = FormProgress.ProgressShow(new WinWrapper(pHwnd), RunPlotWorker, Resources.MsgPlotProgress);
-            // A negative result is a plotting failure, also when plotting throws, and 1 means
-            // cancelled. RunPlotWorker sets 1 when running the plot itself fails.
+            // A negative result is a plotting failure, also when plotting throws, and Abort means
+            // cancelled. RunPlotWorker sets Abort when running the plot itself fails.
             if (form.Result < 0)
             {
                 PushbuttonPub.log.Err(null, "PlotLayoutToPubDoc Failure Code: " + form.Result);
                 return false;
             }
-            if (form.Result == 1)
+            if (form.Result == (int)AddToPubDocResultEnu.Abort)
             {
                 PushbuttonPub.log.Log("", "User Cancelled");
                 return false;
@@ -306,7 +306,7 @@ public class ExcelPlugin : APlugin
         }
         catch (Exception ex)
         {
-            pc.Result = 1;
+            pc.Result = (int)AddToPubDocResultEnu.Abort;
             PushbuttonPub.log.Err("BbExcelPdf.ExcelPlugin.DoProcessPlotSheets", null, ex);
         }
         finally
