@@ -20,7 +20,7 @@ public partial class ExcelNativeDoc : ANativeDoc
 	private int m_iCurrentPage;
 	private int m_iLastPage;
 	private bool m_pbOldDocLost=false;
-	private bool m_jhInited;
+	private bool m_bInited;
 	private float m_screenDpiRatio;
 	private double m_XRatio;
 	private double m_YRatio;
@@ -47,7 +47,7 @@ public partial class ExcelNativeDoc : ANativeDoc
 		m_SelectedPageSetupType=pbPageSetupTypeEnu.pbPageSetup_None;
 
 		m_ExcelWorkbook=null;
-		m_jhInited=false;
+		m_bInited=false;
 		m_iCurrentPage=0;
 		m_iLastPage=0;
 		m_Bookmarks=new ArrayList();
@@ -435,7 +435,7 @@ public partial class ExcelNativeDoc : ANativeDoc
 				m_oPageSetup=new ExcelPageSetup();
 			}
 			m_oPageSetup.Initialize(this);
-			m_jhInited = true;
+			m_bInited = true;
 		}     
 		catch(Exception e)
 		{
@@ -504,7 +504,7 @@ public partial class ExcelNativeDoc : ANativeDoc
 				}
 				// Only the first opened workbook is bound, and registered when Initialize succeeds.
 				// Later opens return true without binding the new workbook.
-				if(!m_jhInited && objWb!=null)
+				if(!m_bInited && objWb!=null)
 				{
 					retVal = Initialize(objWb);
 					if(retVal)
@@ -590,7 +590,7 @@ public partial class ExcelNativeDoc : ANativeDoc
 					// document by this point. It is set to reach the bookmark's absolute page and
 					// then reset to 0 before the next call.
 					pubDoc.PageOffset = -this.m_iCurrentPage+b.PageNumber;
-					pubDoc.AddJumpToPageBookmark(b.Name2,0,0,0,0);
+					pubDoc.AddJumpToPageBookmark(b.Name,0,0,0,0);
 					pubDoc.PageOffset = 0;
 				}
 			}
@@ -601,7 +601,7 @@ public partial class ExcelNativeDoc : ANativeDoc
 				foreach(PageBookmark b in m_ChartBookmarks)
 				{
 					pubDoc.PageOffset = -this.m_iCurrentPage+b.PageNumber;
-					pubDoc.AddJumpToPageBookmark(b.Name2,0,0,0,0);
+					pubDoc.AddJumpToPageBookmark(b.Name,0,0,0,0);
 					pubDoc.PageOffset = 0;
 				}
 			}
@@ -612,7 +612,7 @@ public partial class ExcelNativeDoc : ANativeDoc
 				foreach(PageBookmark b in m_DialogBookmarks)
 				{
 					pubDoc.PageOffset = -this.m_iCurrentPage+b.PageNumber;
-					pubDoc.AddJumpToPageBookmark(b.Name2,0,0,0,0);
+					pubDoc.AddJumpToPageBookmark(b.Name,0,0,0,0);
 					pubDoc.PageOffset = 0;
 				}
 			}
@@ -627,7 +627,7 @@ public partial class ExcelNativeDoc : ANativeDoc
 				int linkColor = Color.Blue.ToArgb();
 				foreach(HyperlinkBookmark h in m_Hyperlinks)
 				{
-					pubDoc.AddHyperlinkBookmark(h.Name3,0,linkColor,0,0,h.Address);
+					pubDoc.AddHyperlinkBookmark(h.Name,0,linkColor,0,0,h.Address);
 				}
 			}
 		}
@@ -1853,11 +1853,11 @@ public partial class ExcelNativeDoc : ANativeDoc
 	#region Bookmark Class
 	private struct PageBookmark
 	{
-		public string Name2;
+		public string Name;
 		public int PageNumber;
 		public PageBookmark(string pName,int pPage)
 		{
-			Name2=pName;
+			Name=pName;
 			PageNumber=pPage;
 		}
 	}
@@ -1866,11 +1866,11 @@ public partial class ExcelNativeDoc : ANativeDoc
 	#region HLink Class
 	private struct HyperlinkBookmark
 	{
-		public string Name3;
+		public string Name;
 		public string Address;
 		public HyperlinkBookmark(string pName,string pAddress)
 		{
-			Name3=pName;
+			Name=pName;
 			Address=pAddress;
 		}
 	}
