@@ -279,10 +279,10 @@ public partial class ExcelNativeDoc : ANativeDoc
 			{
 				// Spaces in the key become \x01 so the key can form part of a defined name. This
 				// must match the encoding in SetNativeData, or stored data is never found.
-				string SPecialSheetKeyName="BSI"+pKey.Replace(" ","\x01");
+				string specialKeyName="BSI"+pKey.Replace(" ","\x01");
 				Excel.Names excelNames = m_ExcelWorkbook.Names;
-				Excel.Name theNames = excelNames.Item(SPecialSheetKeyName, Type.Missing, Type.Missing );						
-				string sLength=(string)theNames.RefersTo;
+				Excel.Name theName = excelNames.Item(specialKeyName, Type.Missing, Type.Missing );						
+				string sLength=(string)theName.RefersTo;
 				// RefersTo comes back with a leading '='. A text value is also wrapped in double
 				// quotes, which the next step strips.
 				sLength=sLength.Remove(0,1);
@@ -295,8 +295,8 @@ public partial class ExcelNativeDoc : ANativeDoc
 				StringBuilder buffer=new StringBuilder();
 				for(int i=0; i<length; ++i)
 				{
-					theNames=excelNames.Item(SPecialSheetKeyName+"_"+i.ToString(), Type.Missing, Type.Missing);
-					string refersTo=(string)theNames.RefersTo;
+					theName=excelNames.Item(specialKeyName+"_"+i.ToString(), Type.Missing, Type.Missing);
+					string refersTo=(string)theName.RefersTo;
 					refersTo=refersTo.Remove(0,1);
 					if(refersTo[0]=='\"')
 					{
@@ -327,13 +327,13 @@ public partial class ExcelNativeDoc : ANativeDoc
 		{
 			if(m_ExcelWorkbook==null)
 				return(false);
-			String SPecialSheetKeyName="BSI"+pKey.Replace(" ","\x01");
+			String specialKeyName="BSI"+pKey.Replace(" ","\x01");
 			// remove the special range from the sheet
 			if(pData==null || pData.Length==0)
 			{
 				try
 				{
-					Excel.Name currName=m_ExcelWorkbook.Names.Item(SPecialSheetKeyName, Type.Missing, Type.Missing);
+					Excel.Name currName=m_ExcelWorkbook.Names.Item(specialKeyName, Type.Missing, Type.Missing);
 					if(currName!=null)
 						currName.Delete();
 				}
@@ -358,7 +358,7 @@ public partial class ExcelNativeDoc : ANativeDoc
 			// The base name holds only the chunk count. GetNativeData reads it first and then
 			// reads exactly that many "_i" names, so the count and the chunk names must stay in
 			// step.
-			m_ExcelWorkbook.Names.Add(SPecialSheetKeyName,length.ToString(),false,Type.Missing, Type.Missing,
+			m_ExcelWorkbook.Names.Add(specialKeyName,length.ToString(),false,Type.Missing, Type.Missing,
 									  Type.Missing,Type.Missing,Type.Missing,Type.Missing,Type.Missing,Type.Missing);
 			string fullOrigString=buffer.ToString();
 			for(int i=0; i<length; ++i)
@@ -368,7 +368,7 @@ public partial class ExcelNativeDoc : ANativeDoc
 					currentString=fullOrigString.Substring(i*0xff,0xff);
 				else
 					currentString=fullOrigString.Substring(i*0xff);
-				m_ExcelWorkbook.Names.Add(SPecialSheetKeyName+"_"+i.ToString(),currentString,false,
+				m_ExcelWorkbook.Names.Add(specialKeyName+"_"+i.ToString(),currentString,false,
 										  Type.Missing, Type.Missing,Type.Missing,Type.Missing,Type.Missing,Type.Missing,Type.Missing,Type.Missing);
 			}
 			return(true);
