@@ -24,7 +24,7 @@ public partial class ExcelNativeDoc : ANativeDoc
 	private float m_screenDpiRatio;
 	private double m_XRatio;
 	private double m_YRatio;
-	private double m_LatePrintClosingOffset;
+	private double m_ColumnWidthFactor;
 	private double m_LeftMargin;
 	private double m_RightMargin;
 	private double m_BottomMargin;
@@ -70,13 +70,13 @@ public partial class ExcelNativeDoc : ANativeDoc
 				case 72:
 					m_XRatio = 0.87565;
 					m_YRatio = 0.912;
-					m_LatePrintClosingOffset = 6.435;
+					m_ColumnWidthFactor = 6.435;
 					m_screenDpiRatio = 0.65f;
 					break;
 				case 120:
 					m_XRatio = 0.97;
 					m_YRatio = 0.967;
-					m_LatePrintClosingOffset = 5.765;
+					m_ColumnWidthFactor = 5.765;
 					// Blends halfway toward 1. Example: at 120 dpi, 120/96=1.25, so the ratio
 					// becomes (1+1.25)/2 = 1.125.
 					m_screenDpiRatio = (1f+m_screenDpiRatio)/2f;
@@ -84,7 +84,7 @@ public partial class ExcelNativeDoc : ANativeDoc
 				case 144:
 					m_XRatio = 0.9557;
 					m_YRatio = 1.0185;
-					m_LatePrintClosingOffset = 5.85;
+					m_ColumnWidthFactor = 5.85;
 					// Weights the measured ratio two to one against 1. Example: at 144 dpi, 1.5
 					// gives (1+3)/3 ≈ 1.333.
 					m_screenDpiRatio = (1f+2f*m_screenDpiRatio)/3f;
@@ -92,7 +92,7 @@ public partial class ExcelNativeDoc : ANativeDoc
 				default:
 					m_XRatio = 1.0;
 					m_YRatio = 1.0;
-					m_LatePrintClosingOffset = 5.61;
+					m_ColumnWidthFactor = 5.61;
 					break;
 			}
 			g.Dispose();
@@ -1440,7 +1440,7 @@ public partial class ExcelNativeDoc : ANativeDoc
 			double indentSize=8.3;
 			// Estimates the space the text can overflow into beyond the cell, from the character
 			// width times the DPI-tuned factor.
-			double extraSpace=((double)(hlink.Range.ColumnWidth)*m_LatePrintClosingOffset-(double)(hlink.Range.Width));
+			double extraSpace=((double)(hlink.Range.ColumnWidth)*m_ColumnWidthFactor-(double)(hlink.Range.Width));
 			// The measured pixel size is scaled down to points by the fudge factor and the screen
 			// DPI ratio. Example: at 96 dpi, text 100 px wide becomes 70 points.
 			double modifiedWidth=bmpSize.Width*fudgeFactorWidth/m_screenDpiRatio;
