@@ -938,8 +938,8 @@ public partial class ExcelNativeDoc : ANativeDoc
 		m_ExcelPlugin.ReleaseComObjects(pWin32object);
 		pWin32object = null;
 	}
-	private bool TranslateCoordinates(double currX,double startX,double currY,int startCol,int startRow,
-		double width,double height, double scaleVal, bool bTranslateChart, object sheet,
+	private bool TranslateCoordinates(double currX,double clippedEndX,double currY,int startCol,int startRow,
+		double linkStartX,double linkStartY, double scaleVal, bool bTranslateChart, object sheet,
 		out int newCol, out int newRow,out double outX, out double outY,bool inclusive)
 	{
 		double right=0, bottom=0;
@@ -964,10 +964,10 @@ public partial class ExcelNativeDoc : ANativeDoc
 					Excel.VPageBreak val=pageBreaksCols[i];
 					if((double)(val.Location.Left)>currX)
 						break;
-					// A break that lies exactly on startX pulls currX back to startX. This is how
-					// the clipped end coordinate from FitCoordsToText is used.
-					if(startX!=0 && (double)(val.Location.Left)==startX)
-						currX=startX;
+					// A break that lies exactly on the clipped end coordinate from FitCoordsToText
+					// pulls currX back to it.
+					if(clippedEndX!=0 && (double)(val.Location.Left)==clippedEndX)
+						currX=clippedEndX;
 					if(!inclusive && (double)(val.Location.Left)==currX)
 						break;
 					newCol=i;
@@ -1007,77 +1007,76 @@ public partial class ExcelNativeDoc : ANativeDoc
 			if(vPageBreakVal!=null)
 			{
 				translateX=currX-((double)(vPageBreakVal.Location.Left));
-				// Width and height arrive as the link's start coordinates from the caller. They
-				// are reduced by the page origin and floored at 0 before being used as scale bases
-				// for the offsets below.
-				width-=((double)(vPageBreakVal.Location.Left));
-				if(width<0)
+				// The link's start coordinates are reduced by the page origin and floored at 0
+				// before being used as scale bases for the offsets below.
+				linkStartX-=((double)(vPageBreakVal.Location.Left));
+				if(linkStartX<0)
 				{
-					width=0;
+					linkStartX=0;
 				}
 			}
 			double translateY=currY;
 			if(hPageBreakVal!=null)
 			{
 				translateY=currY-((double)(hPageBreakVal.Location.Top));
-				height-=((double)(hPageBreakVal.Location.Top));
-				if(height<0)
+				linkStartY-=((double)(hPageBreakVal.Location.Top));
+				if(linkStartY<0)
 				{
-					height=0;
+					linkStartY=0;
 				}
 			}
 
 			translateX*=m_XRatio;
 			translateY*=m_YRatio;
-			width*=m_XRatio;
-			height*=m_YRatio;
+			linkStartX*=m_XRatio;
+			linkStartY*=m_YRatio;
 			// Now that we know what page, it is time to adjust to
 			//  accomodate that the actual origin may be different on the pdf page
 			//  considering that the pdf might actually be larger that the printable area
 			int iScaleVal=(int)(scaleVal*100);
 			if(bTranslateChart)
 			{
-				translateX+=0.083*width;
-				translateY-=0.0028*height;
+				translateX+=0.083*linkStartX;
+				translateY-=0.0028*linkStartY;
 				switch(iScaleVal)
 				{
 					case 10:
-						translateX-=0.2*width;
-						translateY+=0.0125*height;
+						translateX-=0.2*linkStartX;
+						translateY+=0.0125*linkStartY;
 						break;
 					case 19:
 					case 20:
-						translateX-=0.045*width;
-						translateY+=0.0027*height;
+						translateX-=0.045*linkStartX;
+						translateY+=0.0027*linkStartY;
 						break;
 					case 25:
-						translateY-=0.0005*height;
+						translateY-=0.0005*linkStartY;
 						break;
 					case 28:
 					case 29:
 					case 30:
-						translateX+=0.017*width;
-						translateY+=0.0036*height;
+						translateX+=0.017*linkStartX;
+						translateY+=0.0036*linkStartY;
 						break;
 					case 39:
 					case 40:
-						translateX-=0.042*width;
-						translateY+=0.001*height;
+						translateX-=0.042*linkStartX;
+						translateY+=0.001*linkStartY;
 						break;
 					case 49:
 					case 50:
-						translateX-=0.01*width;
-						translateY+=0.0008*height;
+						translateX-=0.01*linkStartX;
+						translateY+=0.0008*linkStartY;
 						break;
 					case 60:
-						translateX-=0.0004*width;
-						translateY+=0.012*height;
+						translateX-=0.0004*linkStartX;
+						translateY+=0.012*linkStartY;
 						break;
 					case 68:
 					case 69:
 					case 70:
-						translateX-=0.017*width;
-						translateY+=0.001*height;
+						translateX-=0.017*linkStartX;
+						translateY+=0.001*linkStartY;
 						break;
 					case 71:
 					case 72:
@@ -1092,67 +1091,67 @@ public partial class ExcelNativeDoc : ANativeDoc
 					case 73:
 					case 74:
 					case 75:
-						translateX-=0.01*width;
-						translateY-=0.0027*height;
+						translateX-=0.01*linkStartX;
+						translateY-=0.0027*linkStartY;
 						break;
 					case 78: case 79:
 					case 80:
-						translateY-=0.0012*height;
+						translateY-=0.0012*linkStartY;
 						break;
 					case 86:
 					case 87:
 					case 88:
 					case 89:
 					case 90:
-						translateX+=0.025*width;
+						translateX+=0.025*linkStartX;
 						break;
 				}
 			}
 			else //!bTranslateChart
 			{
-				translateX+=0.055*width;
-				translateY-=0.03*height;
+				translateX+=0.055*linkStartX;
+				translateY-=0.03*linkStartY;
 				switch(iScaleVal)
 				{
 					case 100:
 						break;
 					case 25:
-						translateX+=0.044*width;
-						translateY+=0.05*height;
+						translateX+=0.044*linkStartX;
+						translateY+=0.05*linkStartY;
 						break;
 					case 50:
-						translateY+=0.011*height;
+						translateY+=0.011*linkStartY;
 						break;
 					case 110:
-						translateX+=0.008*width;
-						translateY+=0.015*height;
+						translateX+=0.008*linkStartX;
+						translateY+=0.015*linkStartY;
 						break;
 					case 120:
-						translateX+=0.015*width;
-						translateY+=0.011*height;
+						translateX+=0.015*linkStartX;
+						translateY+=0.011*linkStartY;
 						break;
 					case 125:
-						translateX+=0.0125*width;
+						translateX+=0.0125*linkStartX;
 						break;
 					case 140:
-						translateX+=0.014*width;
-						translateY+=0.0125*height;
+						translateX+=0.014*linkStartX;
+						translateY+=0.0125*linkStartY;
 						break;
 					case 150:
-						translateX+=0.019*width;
-						translateY+=0.003*height;
+						translateX+=0.019*linkStartX;
+						translateY+=0.003*linkStartY;
 						break;
 					case 200:
-						translateX+=0.015*width;
-						translateY+=0.011*height;
+						translateX+=0.015*linkStartX;
+						translateY+=0.011*linkStartY;
 						break;
 					case 300:
-						translateX+=0.003*width;
-						translateY+=0.005*height;
+						translateX+=0.003*linkStartX;
+						translateY+=0.005*linkStartY;
 						break;
 					case 400:
-						translateX+=0.01*width;
-						translateY+=0.01*height;
+						translateX+=0.01*linkStartX;
+						translateY+=0.01*linkStartY;
 						break;
 				}
 			}
@@ -1236,7 +1235,7 @@ public partial class ExcelNativeDoc : ANativeDoc
 						continue;
 					}
 				}
-				double currX=0, currY=0, endX=0, endY=0, offsetFromBreakX=0, linkStartX=0, linkStartY=0;
+				double currX=0, currY=0, endX=0, endY=0, clippedEndX=0, linkStartX=0, linkStartY=0;
 				// Only handles charts (1) and cells (0) for now
 				int origRow=1,endRow=1,origCol=1,endCol=1;
 				if(currLink.Type==0) //Cell
@@ -1257,7 +1256,7 @@ public partial class ExcelNativeDoc : ANativeDoc
 					endCol=origCol+currLink.Range.Columns.Count-1;
 					endRow=origRow+currLink.Range.Rows.Count-1;
 					// this function is specialized for shifting the link to where the text is
-					FitCoordsToText(currX,currY,endX,endY,currLink,out currX,out currY,out endX,out offsetFromBreakX,out endY);
+					FitCoordsToText(currX,currY,endX,endY,currLink,out currX,out currY,out endX,out clippedEndX,out endY);
 				}
 				else if(currLink.Type==1) //Chart
 				{
@@ -1279,12 +1278,11 @@ public partial class ExcelNativeDoc : ANativeDoc
 					continue;
 				}
 				int sColInd, sRowInd, eColInd, eRowInd;
-				// The link's start coordinates are passed as the width and height arguments. The
-				// start is resolved inclusively and the end non-inclusively, so an end lying on a
-				// break stays on the earlier page.
+				// The start is resolved inclusively and the end non-inclusively, so an end lying on
+				// a break stays on the earlier page.
 				if(TranslateCoordinates(currX,0,currY,origCol,origRow,linkStartX,linkStartY,scalingFactor,needsScaling,sheet,
 						out sColInd, out sRowInd, out currX, out currY,true) &&
-					TranslateCoordinates(endX,offsetFromBreakX,endY,endCol,endRow,linkStartX,linkStartY,scalingFactor,needsScaling,sheet,
+					TranslateCoordinates(endX,clippedEndX,endY,endCol,endRow,linkStartX,linkStartY,scalingFactor,needsScaling,sheet,
 						out eColInd, out eRowInd, out endX, out endY,false))
 				{
 					// browse through and add to page
