@@ -54,7 +54,7 @@ public partial class ExcelNativeDoc
 		{
 			Excel.Hyperlinks links=((Excel.Worksheet)sheet).Hyperlinks;
 			// Placed while m_iCurrentPage still counts only the pages before this sheet.
-			if(((DataHash)m_oPlugin.GlobalConversionSettings).GetBool("TransferHyperlinks"))
+			if(m_oPlugin.GlobalConversionSettings.GetBool("TransferHyperlinks"))
 				AddHyperlinks(sheet,links,pubDoc);
 			for(int i=1;i<=links.Count;i++)
 			{

@@ -573,11 +573,11 @@ public partial class ExcelNativeDoc : ANativeDoc
 			}
 			// Each sheet gets its own copy of the job options, so changes made for one sheet do
 			// not carry over to the next.
-			AddToPubDocSheet(pubDoc,pSheetNames[i],(JobOpts)pJobOptions.Copy(),pSilent,pPlotByView,pXw,pOutFile);
+			AddToPubDocSheet(pubDoc,pSheetNames[i],pJobOptions.Copy(),pSilent,pPlotByView,pXw,pOutFile);
 		}
 
 		//**** Add Bookmarks ************************
-		if(((DataHash)m_oPlugin.GlobalConversionSettings).GetBool("TransferBookmarks"))
+		if(m_oPlugin.GlobalConversionSettings.GetBool("TransferBookmarks"))
 		{			
 			if(m_Bookmarks.Count>0)
 			{
@@ -619,7 +619,7 @@ public partial class ExcelNativeDoc : ANativeDoc
 		}
 
 		//**** Add Hyperlink Bookmarks ************************
-		if(((DataHash)m_oPlugin.GlobalConversionSettings).GetBool("TransferHyperlinkBookmarks"))
+		if(m_oPlugin.GlobalConversionSettings.GetBool("TransferHyperlinkBookmarks"))
 		{
 			if(m_Hyperlinks.Count>0)
 			{
@@ -662,7 +662,7 @@ public partial class ExcelNativeDoc : ANativeDoc
 					*(((Excel.DialogSheet)s).VPageBreaks.Count+1));
 			}
 		}
-		if(((DataHash)m_oPageSetup).GetInt("PrintComments")==1)
+		if(m_oPageSetup.GetInt("PrintComments")==1)
 		{
 			// When comments print, GET.DOCUMENT(51) adds their pages after the sheet pages.
 			int numComments = Int32.Parse(m_ExcelWorkbook.Application.ExecuteExcel4Macro("GET.DOCUMENT(51)").ToString());
@@ -701,7 +701,7 @@ public partial class ExcelNativeDoc : ANativeDoc
 			//Set AddDocInfo...
 			SetDocInfo(pubDoc);
 				
-			if(((DataHash)m_oPlugin.GlobalConversionSettings).GetBool("TransferFileProperties"))
+			if(m_oPlugin.GlobalConversionSettings.GetBool("TransferFileProperties"))
 			{
 				// Custom properties are copied only when the setting is on. Built-in ones are
 				// always copied.
@@ -996,11 +996,11 @@ public partial class ExcelNativeDoc : ANativeDoc
 			Excel.HPageBreak hPageBreakVal=null;
 			if(newCol!=0)
 			{
-				vPageBreakVal=(Excel.VPageBreak)pageBreaksCols[newCol];
+				vPageBreakVal=pageBreaksCols[newCol];
 			}
 			if(newRow!=0)
 			{
-				hPageBreakVal=(Excel.HPageBreak)pageBreaksRows[newRow];
+				hPageBreakVal=pageBreaksRows[newRow];
 			}
 
 			double translateX=currX;
@@ -1342,7 +1342,7 @@ public partial class ExcelNativeDoc : ANativeDoc
 								{
 									if(currLink.SubAddress!=null && currLink.SubAddress.Contains("!") && sheet is Excel.Worksheet)
 									{
-										int sheetScope=((DataHash)m_oPlugin.GlobalConversionSettings).GetInt("WhatToPlot");
+										int sheetScope=m_oPlugin.GlobalConversionSettings.GetInt("WhatToPlot");
 										// Links into other sheets are resolved only when
 										// WhatToPlot is 1. At 0 only links into the active sheet
 										// are kept, and anything above 1 drops all internal links.
@@ -1372,7 +1372,7 @@ public partial class ExcelNativeDoc : ANativeDoc
 											{
 												if(checkSheet is Excel.Worksheet)
 												{
-													if(checkSheet==(object)s)
+													if(checkSheet==s)
 														break;
 													totalOff+=GetNumPages(checkSheet);
 												}
@@ -1664,10 +1664,10 @@ public partial class ExcelNativeDoc : ANativeDoc
 		usedTransRatio=1d;
 		try
 		{
-			bool useZoom=((DataHash)m_oPageSetup).GetBool("UseZoom");
+			bool useZoom=m_oPageSetup.GetBool("UseZoom");
 			if(useZoom)
 			{
-				usedTransRatio=((DataHash)m_oPageSetup).GetInt("Zoom")/100d;
+				usedTransRatio=m_oPageSetup.GetInt("Zoom")/100d;
 				// A zoom of 100 percent or more returns false, with the zoom kept as the ratio for
 				// later scaling.
 				if(usedTransRatio>=1)
@@ -1726,14 +1726,14 @@ public partial class ExcelNativeDoc : ANativeDoc
 			double actXRatio=1.0;
 			if(actWidth>printableWidth)
 			{
-				actXRatio=((double)printableWidth)/actWidth;
+				actXRatio=printableWidth/actWidth;
 				actWidth=printableWidth;
 			}
 			double actHeight=(pageEndY-pageStartY);
 			double actYRatio=1.0;
 			if(actHeight>printableHeight)
 			{
-				actYRatio=((double)printableHeight)/actHeight;
+				actYRatio=printableHeight/actHeight;
 				actHeight=printableHeight;
 			}
 			// The smaller of the two ratios is the shrink needed to fit the first page.
