@@ -675,23 +675,19 @@ public partial class ExcelNativeDoc : ANativeDoc
 	}
 	internal void AddWorksheetBookmark(string PageName, int OnPage)
 	{
-		PageBookmark bookmark=new PageBookmark(PageName,OnPage);
-		m_Bookmarks.Add(bookmark);
+		m_Bookmarks.Add(new PageBookmark(PageName,OnPage));
 	}
 	internal void AddChartBookmark(string PageName, int OnPage)
 	{
-		PageBookmark bookmark=new PageBookmark(PageName,OnPage);
-		m_ChartBookmarks.Add(bookmark);
+		m_ChartBookmarks.Add(new PageBookmark(PageName,OnPage));
 	}
 	internal void AddDialogBookmark(string PageName, int OnPage)
 	{
-		PageBookmark bookmark=new PageBookmark(PageName,OnPage);
-		m_DialogBookmarks.Add(bookmark);
+		m_DialogBookmarks.Add(new PageBookmark(PageName,OnPage));
 	}
 	internal void AddHyperlinkTarget(string PageName, string PageDest)
 	{
-		HyperlinkBookmark hlink=new HyperlinkBookmark(PageName,PageDest);
-		m_Hyperlinks.Add(hlink);
+		m_Hyperlinks.Add(new HyperlinkBookmark(PageName,PageDest));
 	}
 	#region Properties
 	private void TransferFileProperties(PubDoc pubDoc)
