@@ -1780,36 +1780,36 @@ public partial class ExcelNativeDoc : ANativeDoc
 		Excel.HPageBreaks rowBreaks;
 		Excel.VPageBreaks colBreaks;
 		GetBreaks(sheet,out rowBreaks,out colBreaks);			
-		int numRows,numCols;
+		int rowStride,colStride;
 		if((Excel.XlOrder.xlOverThenDown)==setup.Order)
 		{
 			if(colBreaks!=null)
 			{
-				numRows=colBreaks.Count+1;
+				rowStride=colBreaks.Count+1;
 			}
 			else
 			{
-				numRows=1;
+				rowStride=1;
 			}
-			numCols=1;
+			colStride=1;
 		}
 		else
 		{
 			if(rowBreaks!=null)
 			{
-				numCols=rowBreaks.Count+1;
+				colStride=rowBreaks.Count+1;
 			}
 			else
 			{
-				numCols=1;
+				colStride=1;
 			}
-			numRows=1;
+			rowStride=1;
 		}
 		// Page offset within the sheet's print order. With xlOverThenDown only the column-break
 		// count is read, as the row stride; otherwise only the row-break count is read, as the
 		// column stride. Example: 3 vertical breaks with over-then-down gives stride 4, so row 1,
 		// col 2 yields 1*4+2+1 = 7. A chart sheet has no breaks, so both strides stay 1.
-		return(row*numRows+col*numCols+1);
+		return(row*rowStride+col*colStride+1);
 	}
 	private bool GetWorkSheetDims(object sheet, out double width,out double height)
 	{
